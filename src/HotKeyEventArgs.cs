@@ -1,0 +1,15 @@
+using System;
+
+namespace BlurScreen
+{
+    public class HotKeyEventArgs : EventArgs
+    {
+        public enum OPERATION_TODO{START_BLUR, CLEAR_ALL};
+        public OPERATION_TODO nOperation;
+        public HotKey p_HotKey;
+        public HotKeyEventArgs(OPERATION_TODO Operation)
+        {
+            nOperation = Operation;
+        }
+    }
+}
