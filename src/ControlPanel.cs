@@ -196,7 +196,7 @@ namespace BlurScreen
 
             notifyIcon.ContextMenuStrip = m_menu;
 
-            foreach (var sub in m_menu.Items.OfType<ToolStripMenuItem>().Where(x => x.HasDropDown))
+            foreach (var sub in m_menu.Items.OfType<ToolStripMenuItem>().Where(x => x.HasDropDownItems))
             {
                 var submenu = (ToolStripDropDownMenu)sub.DropDown;
                 submenu.AllowTransparency = true;
