@@ -350,7 +350,6 @@ public class CaptureScreenForm : Form {
         // 
         AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
         AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-        AutoSize = true;
         AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
         ClientSize = new System.Drawing.Size(728, 461);
         Cursor = System.Windows.Forms.Cursors.Arrow;

@@ -98,9 +98,9 @@ namespace BlurScreen.Tools
         #region Event Processing
 
         /// <summary>
-        /// The active tool goes first. With processAll false, only the active tool sees the event.
-        /// With processAll true, every enabled tool sees it, but only a true result from a
-        /// non-active tool ends the call and is returned.
+        /// The active tool goes first; with processAll false, its true result ends the call. Then
+        /// every other enabled tool sees the event, and the first true result from one ends the
+        /// call and is returned.
         /// </summary>
         private bool ProcessToolEvent(Func<RectangeSelectTool, bool> handler, bool processAll = false)
         {
@@ -120,14 +120,6 @@ namespace BlurScreen.Tools
                 }
 
                 if (!tool.Enable)
-                {
-                    continue;
-                }
-
-
-                // The active tool was already skipped above, so this always continues when
-                // processAll is false.
-                if (!processAll && !ReferenceEquals(tool, ActiveTool))
                 {
                     continue;
                 }
