@@ -2,6 +2,8 @@ using System;
 
 namespace BlurScreen
 {
+    public delegate void HotKeyEventHandler(object sender, HotKeyEventArgs e);
+
     public class HotKeyEventArgs : EventArgs
     {
         public enum OPERATION_TODO{START_BLUR, CLEAR_ALL};
