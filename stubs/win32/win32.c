@@ -133,6 +133,13 @@ BOOL RegisterHotKey(Window window, int id, unsigned int modifiers, unsigned int 
         return 0;
 
     pthread_mutex_lock(&lock);
+    /* As on Windows, keys that another hot key holds can't be registered again. */
+    for (int i = 0; i < hotkey_count; i++) {
+        if (hotkeys[i].keycode == hotkey.keycode && hotkeys[i].mask == hotkey.mask) {
+            pthread_mutex_unlock(&lock);
+            return 0;
+        }
+    }
     XErrorHandler previous = XSetErrorHandler(note_grab_error);
     grab_failed = 0;
     grab(&hotkey, 1);
