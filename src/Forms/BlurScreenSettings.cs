@@ -33,7 +33,7 @@ namespace BlurScreen.Forms
         /// Reads a shortcut such as "Control + B" the way KeyboardHook does; null when its key can't
         /// be read.
         /// </summary>
-        public static HotKey ReadShortcut(string shortcut)
+        private static HotKey ReadShortcut(string shortcut)
         {
             var modifier = BlurScreen.ModifierKeys.None;
             var key = shortcut;
