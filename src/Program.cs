@@ -32,6 +32,7 @@ namespace BlurScreen
             CreateControlPanel();
             // The control panel stays hidden: the program lives in its tray icon.
             Application.Run();
+            g_ControlPanel.RemoveTrayIcon();
         }
 
         public static void CreateControlPanel()
