@@ -27,6 +27,8 @@ namespace BlurScreen
                     Instance = (ShortcutToolTips)serializer.Deserialize(tReader);
                 }
             }
+            else
+                Instance = new ShortcutToolTips();
         }
 
         public static string StartBlurShortcut

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using BlurScreen.Forms;
 using BlurScreen.Properties;
@@ -49,6 +50,11 @@ namespace BlurScreen.Tests
                 Assert.Equal("Control + J", restarted.textStartBlur.Text);
                 Assert.Equal(15, restarted.numericBlurIntensity.Value);
             }
+
+            // An empty file, as an interrupted save leaves, reads as the defaults.
+            File.WriteAllText(ShortcutToolTips.ShortCutConfigFile, "");
+            ShortcutToolTips.Load();
+            Assert.Equal("Control + B", ShortcutToolTips.StartBlurShortcut);
         }
 
         [Fact]
