@@ -232,7 +232,9 @@ public class CaptureScreenForm : Form {
 
     protected override void OnMouseUp(MouseEventArgs e) {
         if (e.Button.Equals(MouseButtons.Left)) {
-            var isSelected = RegionMan.SelectedPath != null;
+            // Only a selection that a drag is still changing is new; a committed one already has
+            // its patch, and a plain click or a cancelled drag leaves one.
+            var isSelected = RegionMan.SelectedPath != null && !RegionMan.IsCommited;
             if (!isSelected) {
                 return;
             }

@@ -149,11 +149,13 @@ namespace BlurScreen.Tools
         }
 
         /// <summary>
-        /// A completed drag always commits.
+        /// A completed drag commits; a drag stopped by an edit that is already ending leaves it
+        /// to that edit.
         /// </summary>
         private void dragCtrl_EndDrag(object sender, EventArgs e)
         {
-            EditControl.StopEdit(true);
+            if (EditControl.IsInEditMode)
+                EditControl.StopEdit(true);
         }
 
         private void dragCtrl_BeginDrag(object sender, EventArgs e)

@@ -64,8 +64,9 @@ namespace BlurScreen.Tools
 
         public void RestoreLastCommit()
         {
-            if (!IsCommited)
+            if (IsCommited)
                 return;
+            SetSelectedPath(historyPath.Count > 0 ? historyPath.Pop() : null, true);
         }
 
         /// <summary>

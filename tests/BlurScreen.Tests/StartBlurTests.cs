@@ -61,6 +61,25 @@ namespace BlurScreen.Tests
         }
 
         [Fact]
+        public void NeitherAPlainClickNorADragCancelledByEscapeAddsAPatchAndEscapePutsBackTheLastRectangle()
+        {
+            var panel = StartControlPanel(true);
+            CaptureScreenForm screen = null;
+            using (var finder = new Timer { Interval = 100 })
+            {
+                finder.Tick += (sender, e) => screen = screen ?? Application.OpenForms.OfType<CaptureScreenForm>().FirstOrDefault();
+                finder.Start();
+                StartBlur(panel, "mousemove 600 100 mousedown 1 mousemove 650 150 mousemove 700 200 mouseup 1 " +
+                                 "mousemove 900 800 click 1 " +
+                                 "mousemove 100 600 mousedown 1 mousemove 150 650 mousemove 200 700 sleep 0.3 key Escape mouseup 1");
+            }
+
+            Assert.Equal(new[] { new Rectangle(600, 100, 100, 100) }, panel.p_BlurForms.Select(patch => patch.Bounds));
+            Assert.Equal(new Rectangle(600, 100, 100, 100), screen.RegionMan.RegionBound);
+            panel.ClearALL();
+        }
+
+        [Fact]
         public void ARightClickRemovesAPatchAndClearAllTheRest()
         {
             var panel = StartControlPanel(true);
