@@ -187,6 +187,9 @@ namespace BlurScreen
             if (!isRegisteredVersion())
                 return;
 
+            // A menu on screen is still in use; the click that rebuilds it comes after it opens.
+            if (m_menu != null && !m_menu.Visible)
+                m_menu.Dispose();
             m_menu = new ContextMenuStrip() { Renderer = new ArrowRenderer(), AllowTransparency = true, Opacity = 0.9};
 
             m_menu.Items.Add("Start Blur", null, StartBlur_Click);
@@ -363,9 +366,10 @@ namespace BlurScreen
 
         public static bool RunCaptureTask(CaptureScreenTaskBase task, bool showNotification = true)
         {
-            if(!task.RegisterAndRun() & showNotification)
+            if(!task.RegisterAndRun())
             {
-                MessageBox.Show("Please close the current task while working on other.", "BlurScreen", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (showNotification)
+                    MessageBox.Show("Please close the current task while working on other.", "BlurScreen", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
             return true;

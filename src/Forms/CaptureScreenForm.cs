@@ -255,7 +255,9 @@ public class CaptureScreenForm : Form {
 
             var rcBlur = new Rectangle(RegionMan.RegionBound.X, RegionMan.RegionBound.Y, RegionMan.RegionBound.Width,
                 RegionMan.RegionBound.Height);
-            var blurImg = new Bitmap(CaptureRectangleNativeMJ(Win32.GetDesktopWindow(), rcBlur));
+            Bitmap blurImg;
+            using (var captured = CaptureRectangleNativeMJ(Win32.GetDesktopWindow(), rcBlur))
+                blurImg = new Bitmap(captured);
             // Blur applies only when both sides exceed 10 px; a 10×50 patch keeps the sharp copy.
             if (RegionMan.RegionBound.Width > 10 && RegionMan.RegionBound.Height > 10)
                 Program.GaussianBlur(blurImg, Settings.Default.BlurIntensity);
@@ -267,15 +269,17 @@ public class CaptureScreenForm : Form {
 
 
             // NOMOVE and NOSIZE mean only the Z-order changes. Reading Handle creates the window.
-            // If the call fails, the patch is closed.
+            // If the call fails, the patch is closed and leaves the list.
             if (!Win32.SetWindowPos(tmpForm.Handle, InsertAfterHandle, RegionMan.RegionBound.X, RegionMan.RegionBound.Y,
                     RegionMan.RegionBound.Width, RegionMan.RegionBound.Height,
                     SetWindowPosFlags.SWP_NOACTIVATE | SetWindowPosFlags.SWP_NOMOVE | SetWindowPosFlags.SWP_NOSIZE))
             {
                 tmpForm.Close();
+                Program.g_ControlPanel.p_BlurForms.Remove(tmpForm);
             }
-            // 5 is SW_SHOW.
-            Win32.ShowWindow(tmpForm.Handle, 5);
+            else
+                // 5 is SW_SHOW.
+                Win32.ShowWindow(tmpForm.Handle, 5);
 
             // Pending messages are processed so the new patch paints before focus returns here for
             // further keys and drags.

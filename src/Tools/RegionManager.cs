@@ -23,6 +23,8 @@ namespace BlurScreen.Tools
         public void Dispose()
         {
             FreeResource();
+            while (historyPath.Count > 0)
+                historyPath.Pop().Dispose();
         }
 
         void FreeResource()

@@ -100,13 +100,15 @@ namespace BlurScreen.Tools
         /// <summary>
         /// The active tool goes first; with processAll false, its true result ends the call. Then
         /// every other enabled tool sees the event, and the first true result from one ends the
-        /// call and is returned.
+        /// call and is returned; else the active tool's result is.
         /// </summary>
         private bool ProcessToolEvent(Func<RectangeSelectTool, bool> handler, bool processAll = false)
         {
+            var activeResult = false;
             if (ActiveTool != null)
             {
-                if (handler(ActiveTool) && !processAll)
+                activeResult = handler(ActiveTool);
+                if (activeResult && !processAll)
                 {
                     return true;
                 }
@@ -130,7 +132,7 @@ namespace BlurScreen.Tools
                 }
             }
 
-            return false;
+            return activeResult;
         }
 
         private void OnMouseButtonPress(object sender, MouseEventArgs args)
