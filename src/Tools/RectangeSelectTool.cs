@@ -252,7 +252,7 @@ namespace BlurScreen.Tools
                 {
                     // Starts from the whole bound and removes the selection so only the outside is
                     // dimmed.
-                    region.Intersect(Owner.GetBound());
+                    region.Union(Owner.GetBound());
 
                     if (RegionMan.SelectedPath != null)
                         region.Exclude(myPath);
