@@ -178,7 +178,7 @@ namespace BlurScreen
                 SetTrayMenu();
                 p_BlurForms = new List<FormBlurArea>();
                 ObjBlurScreenSettings = new BlurScreenSettings();
-                ObjBlurScreenSettings.SetShortcuts111();
+                ObjBlurScreenSettings.SetShortcuts();
             }
         }
 
@@ -327,7 +327,7 @@ namespace BlurScreen
 
             p_BlurForms = new List<FormBlurArea>();
             ObjBlurScreenSettings = new BlurScreenSettings();
-            ObjBlurScreenSettings.SetShortcuts111();
+            ObjBlurScreenSettings.SetShortcuts();
 
             RegistryKey Rk = Registry.CurrentUser.OpenSubKey("Software\\BlurScreen");
             if (Rk==null)

@@ -20,7 +20,7 @@ namespace BlurScreen.Forms
         /// <summary>
         /// Registers both shortcuts, replacing the ones registered before.
         /// </summary>
-        public void SetShortcuts111()
+        public void SetShortcuts()
         {
             p_KeyboardHook?.Dispose();
             p_KeyboardHook = new KeyboardHook(Handle);
@@ -103,7 +103,7 @@ namespace BlurScreen.Forms
             ShortcutToolTips.Instance.StartBlur_Shortcut = textStartBlur.Text;
             ShortcutToolTips.Instance.ClearAll_Shortcut = textClearAll.Text;
             ShortcutToolTips.Instance.Save();
-            SetShortcuts111();
+            SetShortcuts();
             Hide();
         }
 
