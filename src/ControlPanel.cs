@@ -70,7 +70,7 @@ namespace BlurScreen
         }
 
 
-        private void NotifyIcon_Click_1(object sender, EventArgs e)
+        private void NotifyIcon_Click(object sender, EventArgs e)
         {
             SetTrayMenu();
         }
@@ -360,7 +360,7 @@ namespace BlurScreen
             ObjBlurScreenSettings.Show();
         }
 
-        private void NotifyIcon_Click(object sender, EventArgs e)
+        private void NotifyIcon_BalloonTipClicked(object sender, EventArgs e)
         {
         }
 
@@ -509,8 +509,8 @@ namespace BlurScreen
             this.notifyIcon.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon.Icon")));
             this.notifyIcon.Text = "BlurScreen";
             this.notifyIcon.Visible = true;
-            this.notifyIcon.BalloonTipClicked += new System.EventHandler(this.NotifyIcon_Click);
-            this.notifyIcon.Click += new System.EventHandler(this.NotifyIcon_Click_1);
+            this.notifyIcon.BalloonTipClicked += new System.EventHandler(this.NotifyIcon_BalloonTipClicked);
+            this.notifyIcon.Click += new System.EventHandler(this.NotifyIcon_Click);
             this.notifyIcon.MouseClick += new MouseEventHandler(this.NotifyIcon_MouseClick);
             // 
             // ControlPanel
