@@ -111,11 +111,6 @@ namespace BlurScreen
 
             if (m.Msg == 0x0312 && Enabled)
             {
-                var key = (Keys)(((int)m.LParam >> 16) & 0xFFFF);
-                var modifier = (KeyModifier)((int)m.LParam & 0xFFFF);
-
-                var id = (int)m.WParam;
-
                 if (CaptureScreen.Instance.ActiveTask != null)
                     return;
 

@@ -80,7 +80,6 @@ namespace BlurScreen
             if (m.Msg == 0x0312)
             {
                 var key = (Keys)(((int)m.LParam >> 16) & 0xFFFF);
-                var modifier = (ModifierKeys)((int)m.LParam & 0xFFFF);
 
                 var shortcutsString = ShortcutToolTips.StartBlurShortcut;
 

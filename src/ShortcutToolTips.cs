@@ -21,8 +21,7 @@ namespace BlurScreen
             if (!string.IsNullOrEmpty(myString))
             {
                 var serializer = new XmlSerializer(typeof(ShortcutToolTips));
-                var reader = myString;
-                using (TextReader tReader = new StringReader(reader))
+                using (TextReader tReader = new StringReader(myString))
                 {
                     Instance = (ShortcutToolTips)serializer.Deserialize(tReader);
                 }

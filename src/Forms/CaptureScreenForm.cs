@@ -4,7 +4,6 @@ using BlurScreen.CaptureLib;
 using BlurScreen.Properties;
 using BlurScreen.Tools;
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -73,9 +72,6 @@ public class CaptureScreenForm : Form {
     public Control ContainerControl => this;
 
     protected override void OnHandleCreated(EventArgs e) {
-        List<IntPtr> ExcludedWindows = new();
-        ExcludedWindows.Add(Handle);
-
         base.OnHandleCreated(e);
     }
 
@@ -111,11 +107,8 @@ public class CaptureScreenForm : Form {
 
         switch (e.KeyCode) {
             case Keys.Escape:
-                if (this != null) {
-                    CaptureScreen.Instance.Canceled = true;
-                    var self = this;
-                    self.CaptureTask.FinishTask(null);
-                }
+                CaptureScreen.Instance.Canceled = true;
+                CaptureTask.FinishTask(null);
 
                 Close();
                 break;
@@ -159,8 +152,6 @@ public class CaptureScreenForm : Form {
 
         if (e.Button.Equals(MouseButtons.None) && !RegionMan.RegionBound.IsEmpty) {
             p_EditMode = EditControl.IsInEditMode;
-            var x = RegionMan.RegionBound.X;
-            var y = RegionMan.RegionBound.Y;
         }
 
         Invalidate();
@@ -218,10 +209,10 @@ public class CaptureScreenForm : Form {
         var bitmap = new Bitmap(rect.Width, rect.Height);
         using (var image = Image.FromHbitmap(hBitmap))
         {
-            using (var grap = Graphics.FromImage(bitmap))
+            using (var graphics = Graphics.FromImage(bitmap))
             {
-                grap.SmoothingMode = SmoothingMode.HighSpeed;
-                grap.DrawImage(image, 0, 0, rect.Width, rect.Height);
+                graphics.SmoothingMode = SmoothingMode.HighSpeed;
+                graphics.DrawImage(image, 0, 0, rect.Width, rect.Height);
             }
             // FromHbitmap makes a managed copy, so the GDI bitmap is still deleted here.
             Win32.DeleteObject(hBitmap);

@@ -38,10 +38,9 @@ namespace BlurScreen.Tools
         {
             EditControl = editctrl;
             RegionMan = regMan;
-            dragCtrl = new DragHelper(IsMouseInSelectArea);
             Owner = toolMan;
-            // Replaces the helper created above, so a press anywhere starts a drag, not only
-            // inside the selection.
+            // With no position check, a press anywhere starts a drag, not only inside the
+            // selection.
             dragCtrl = new DragHelper(null);
             dragCtrl.BeginDrag += dragCtrl_BeginDrag;
             dragCtrl.EndDrag += dragCtrl_EndDrag;
@@ -65,20 +64,17 @@ namespace BlurScreen.Tools
 
         public virtual bool OnMouseDrag(MouseInfo info)
         {
-            bool ret = false;
-            return ret;
+            return false;
         }
 
         public virtual bool OnMouseClick(MouseInfo info)
         {
-            bool ret = false;
-            return ret;
+            return false;
         }
 
         public virtual bool OnMouseDoubleClick(MouseInfo info)
         {
-            bool ret = false;
-            return ret;
+            return false;
         }
 
         /// <summary>
@@ -241,10 +237,6 @@ namespace BlurScreen.Tools
 
         public void DrawTool(Graphics context)
         {
-            // yPos is clamped so it stays at least half a pixel from the top edge.
-            var yPos = curRec.Y - 22f;
-            if (yPos < 0.5f) yPos = 0.5f;
-
             using (GraphicsPath myPath = new GraphicsPath())
             {
                 myPath.AddRectangle(RegionMan.RegionBound);

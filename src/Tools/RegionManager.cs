@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Windows.Forms;
 
 namespace BlurScreen.Tools
 {
@@ -51,9 +50,6 @@ namespace BlurScreen.Tools
             // GetBounds returns floats; the casts below cut off the fractions, e.g. 10.7 becomes
             // 10.
             var bound = SelectedPath.GetBounds();
-
-            var width = Screen.PrimaryScreen.Bounds.Width;
-            var height = Screen.PrimaryScreen.Bounds.Height;
 
             RegionBound = new Rectangle((int)bound.Left, (int)bound.Top,
                     (int)bound.Width, (int)bound.Height);
