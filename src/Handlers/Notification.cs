@@ -11,40 +11,37 @@ namespace BlurScreen.Handlers;
 /// Balloon messages go through the control panel's tray icon, which is created on first use.
 /// </summary>
 internal sealed class Notification {
-    public static void ShowNotification(string text, int intval = 10000) {
-        ShowNotification(Settings.Default.ApplicationName, text, intval);
+    public static void ShowNotification(string text, int timeout = 10000) {
+        ShowNotification(Settings.Default.ApplicationName, text, timeout);
     }
 
-    internal static void ShowNotification(string title, string text, int intval = 10000) {
+    internal static void ShowNotification(string title, string text, int timeout = 10000) {
         if (Program.ControlPanel == null) {
             Program.CreateControlPanel();
         }
 
         // The tray icon must be visible, or ShowBalloonTip shows nothing.
         ControlPanel.Instance.notifyIcon.Visible = true;
-        ControlPanel.Instance.notifyIcon.Visible = true;
         ControlPanel.Instance.notifyIcon.BalloonTipIcon = ToolTipIcon.Info;
         ControlPanel.Instance.notifyIcon.BalloonTipText = text;
         ControlPanel.Instance.notifyIcon.BalloonTipTitle = title;
-        // intval is the balloon timeout in milliseconds.
-        ControlPanel.Instance.notifyIcon.ShowBalloonTip(intval);
+        ControlPanel.Instance.notifyIcon.ShowBalloonTip(timeout);
     }
 
-    public static void ForceShowNotification(string text, int intval = 10000) {
-        ForceShowNotification(Settings.Default.ApplicationName, text, intval);
+    public static void ForceShowNotification(string text, int timeout = 10000) {
+        ForceShowNotification(Settings.Default.ApplicationName, text, timeout);
     }
 
-    internal static void ForceShowNotification(string title, string text, int intval = 10000) {
+    internal static void ForceShowNotification(string title, string text, int timeout = 10000) {
         if (Program.ControlPanel == null) {
             Program.CreateControlPanel();
         }
 
         ControlPanel.Instance.notifyIcon.Visible = true;
-        ControlPanel.Instance.notifyIcon.Visible = true;
         ControlPanel.Instance.notifyIcon.BalloonTipIcon = ToolTipIcon.Info;
         ControlPanel.Instance.notifyIcon.BalloonTipText = text;
         ControlPanel.Instance.notifyIcon.BalloonTipTitle = title;
-        ControlPanel.Instance.notifyIcon.ShowBalloonTip(intval);
+        ControlPanel.Instance.notifyIcon.ShowBalloonTip(timeout);
     }
 
     /// <summary>
