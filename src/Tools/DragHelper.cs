@@ -28,13 +28,13 @@ namespace BlurScreen.Tools
         /// <summary>
         /// A null handler lets a press anywhere start a drag.
         /// </summary>
-        public DragHelper(Func<MouseInfo,bool> checkvalidMouseHandler)
+        public DragHelper(Func<MouseInfo,bool> checkValidMousePositionHandler)
         {
-            CheckValidMousePossitionHander = checkvalidMouseHandler;
-            IsInDragingMode = false;
+            CheckValidMousePositionHandler = checkValidMousePositionHandler;
+            IsInDraggingMode = false;
         }
 
-        public bool IsInDragingMode { get; private set; }
+        public bool IsInDraggingMode { get; private set; }
 
         public Point BasePoint { get; private set; }
 
@@ -44,7 +44,7 @@ namespace BlurScreen.Tools
         public event EventHandler BeginDrag, EndDrag;
         public event EventHandler<ToolDragCommandEventArgs> DragCommand;
 
-        private readonly Func<MouseInfo, bool> CheckValidMousePossitionHander;
+        private readonly Func<MouseInfo, bool> CheckValidMousePositionHandler;
 
         protected virtual void OnBeginDrag() => BeginDrag?.Invoke(this, EventArgs.Empty);
         protected virtual void OnEndDrag() => EndDrag?.Invoke(this, EventArgs.Empty);
@@ -57,7 +57,7 @@ namespace BlurScreen.Tools
         public bool ProcessMouseMove(MouseInfo info)
         {
             LastMouseInfo = info;
-            if (IsInDragingMode)
+            if (IsInDraggingMode)
             {
                 // Offset from the press point, e.g. press at (100,50) and move to (130,40) gives
                 // (30,-10); it may be negative.
@@ -73,9 +73,9 @@ namespace BlurScreen.Tools
         /// </summary>
         public void StopDrag()
         {
-            if (IsInDragingMode)
+            if (IsInDraggingMode)
             {
-                IsInDragingMode = false;
+                IsInDraggingMode = false;
                 OnEndDrag();
             }
         }
@@ -83,7 +83,7 @@ namespace BlurScreen.Tools
         public bool ProcessMouseUp(MouseInfo info)
         {
             LastMouseInfo = info;
-            if (IsInDragingMode)
+            if (IsInDraggingMode)
             {
                 // The final offset is sent before stopping so the last position is applied before
                 // EndDrag handlers run.
@@ -100,15 +100,15 @@ namespace BlurScreen.Tools
         {
             LastMouseInfo = info;
             // A second press during a drag neither moves BasePoint nor raises BeginDrag again.
-            if (IsInDragingMode)  // already in draging
+            if (IsInDraggingMode)  // already dragging
                 return true;
 
-            if (CheckValidMousePossitionHander != null && !CheckValidMousePossitionHander(info))
+            if (CheckValidMousePositionHandler != null && !CheckValidMousePositionHandler(info))
                 return false;
 
             // The mode is set before BeginDrag is raised, so handlers already see a drag in
             // progress.
-            IsInDragingMode = true;
+            IsInDraggingMode = true;
 
             BasePoint = info.Position;
 

@@ -190,7 +190,7 @@ namespace BlurScreen.Tools
         public bool OnMouseDown(MouseInfo info)
         {
             // A press during a drag is swallowed without passing it on.
-            if (dragCtrl.IsInDragingMode)
+            if (dragCtrl.IsInDraggingMode)
                 return true;
 
             return dragCtrl.ProcessMouseDown(info);
