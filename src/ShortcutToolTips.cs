@@ -12,16 +12,16 @@ namespace BlurScreen
 
         public static void Load()
         {
-            var myString = string.Empty;
+            var content = string.Empty;
             using (TextReader tr = File.OpenText(ShortCutConfigFile))
             {
                 while (tr.Peek() > 0)
-                    myString += tr.ReadLine();
+                    content += tr.ReadLine();
             }
-            if (!string.IsNullOrEmpty(myString))
+            if (!string.IsNullOrEmpty(content))
             {
                 var serializer = new XmlSerializer(typeof(ShortcutToolTips));
-                using (TextReader tReader = new StringReader(myString))
+                using (TextReader tReader = new StringReader(content))
                 {
                     Instance = (ShortcutToolTips)serializer.Deserialize(tReader);
                 }

@@ -230,18 +230,18 @@ public class CaptureScreenForm : Form {
                 return;
             }
 
-            var tmpForm = new FormBlurArea();
+            var blurForm = new FormBlurArea();
             // -1 is HWND_TOPMOST.
             IntPtr InsertAfterHandle = new IntPtr(-1);
 
-            tmpForm.FormBorderStyle = FormBorderStyle.None;
-            tmpForm.MaximizeBox = false;
-            tmpForm.MinimizeBox = false;
-            tmpForm.ShowInTaskbar = false;
-            tmpForm.StartPosition = FormStartPosition.Manual;
-            tmpForm.Location = new Point(RegionMan.RegionBound.X, RegionMan.RegionBound.Y);
-            tmpForm.MinimumSize = new Size(1, 1);
-            tmpForm.Size = new Size(RegionMan.RegionBound.Width, RegionMan.RegionBound.Height);
+            blurForm.FormBorderStyle = FormBorderStyle.None;
+            blurForm.MaximizeBox = false;
+            blurForm.MinimizeBox = false;
+            blurForm.ShowInTaskbar = false;
+            blurForm.StartPosition = FormStartPosition.Manual;
+            blurForm.Location = new Point(RegionMan.RegionBound.X, RegionMan.RegionBound.Y);
+            blurForm.MinimumSize = new Size(1, 1);
+            blurForm.Size = new Size(RegionMan.RegionBound.Width, RegionMan.RegionBound.Height);
 
 
             var rcBlur = new Rectangle(RegionMan.RegionBound.X, RegionMan.RegionBound.Y, RegionMan.RegionBound.Width,
@@ -252,25 +252,25 @@ public class CaptureScreenForm : Form {
             // Blur applies only when both sides exceed 10 px; a 10×50 patch keeps the sharp copy.
             if (RegionMan.RegionBound.Width > 10 && RegionMan.RegionBound.Height > 10)
                 Program.GaussianBlur(blurImg, Settings.Default.BlurIntensity);
-            tmpForm.BackgroundImage = blurImg;
+            blurForm.BackgroundImage = blurImg;
 
 
             // The control panel's list holds every patch.
-            Program.g_ControlPanel.p_BlurForms.Add(tmpForm);
+            Program.g_ControlPanel.p_BlurForms.Add(blurForm);
 
 
             // NOMOVE and NOSIZE mean only the Z-order changes. Reading Handle creates the window.
             // If the call fails, the patch is closed and leaves the list.
-            if (!Win32.SetWindowPos(tmpForm.Handle, InsertAfterHandle, RegionMan.RegionBound.X, RegionMan.RegionBound.Y,
+            if (!Win32.SetWindowPos(blurForm.Handle, InsertAfterHandle, RegionMan.RegionBound.X, RegionMan.RegionBound.Y,
                     RegionMan.RegionBound.Width, RegionMan.RegionBound.Height,
                     SetWindowPosFlags.SWP_NOACTIVATE | SetWindowPosFlags.SWP_NOMOVE | SetWindowPosFlags.SWP_NOSIZE))
             {
-                tmpForm.Close();
-                Program.g_ControlPanel.p_BlurForms.Remove(tmpForm);
+                blurForm.Close();
+                Program.g_ControlPanel.p_BlurForms.Remove(blurForm);
             }
             else
                 // 5 is SW_SHOW.
-                Win32.ShowWindow(tmpForm.Handle, 5);
+                Win32.ShowWindow(blurForm.Handle, 5);
 
             // Pending messages are processed so the new patch paints before focus returns here for
             // further keys and drags.
