@@ -71,10 +71,6 @@ public class CaptureScreenForm : Form {
 
     public Control ContainerControl => this;
 
-    protected override void OnHandleCreated(EventArgs e) {
-        base.OnHandleCreated(e);
-    }
-
     public Point GetCursorPos() {
         // Client coordinates match the bounds that ToolManager checks.
         return PointToClient(Cursor.Position);
